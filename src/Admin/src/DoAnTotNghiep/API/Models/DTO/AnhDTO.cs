@@ -1,0 +1,7 @@
+namespace API.Models.DTO
+{
+    public class AnhDTO
+    {
+        public string? DuongDan { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+using API.Models;
+
+namespace Admin.Service.IService
+{
+    public interface IHoaDonService
+    {
+        Task LichSuTrangThai(Guid hoaDonChiTietId, string trangThai, string lyDo);
+        Task<List<LichSuTrangThai>> GetLichSu(string hoaDonId);
+    }
+}
