@@ -16,15 +16,18 @@ namespace Admin.Tests
     public class QuanLyDonHangTests : BunitContext
     {
         private static readonly Guid PhoBo = Guid.Parse("11111111-0000-0000-0000-000000000001");
+        private static readonly Guid BunCha = Guid.Parse("11111111-0000-0000-0000-000000000002");
         private static readonly Guid TraSua = Guid.Parse("11111111-0000-0000-0000-000000000004");
 
         private readonly WebApplicationFactory<ApiServer.Program> _api = new();
+        private readonly TuChoiHandler _tuChoi = new();
 
         public QuanLyDonHangTests()
         {
             DefaultWaitTimeout = TimeSpan.FromSeconds(10);
             Services.AddHttpClient<IApiService, ApiService>(client => client.BaseAddress = new Uri("http://localhost/api/"))
-                .ConfigurePrimaryHttpMessageHandler(() => _api.Server.CreateHandler());
+                .ConfigurePrimaryHttpMessageHandler(() => _api.Server.CreateHandler())
+                .AddHttpMessageHandler(() => _tuChoi);
             Services.AddScoped<IHoaDonChiTietService, HoaDonChiTietService>();
             Services.AddScoped<IChiTietMonAnService, ChiTietMonAnService>();
             Services.AddScoped<IHoaDonService, HoaDonService>();
@@ -55,11 +58,22 @@ namespace Admin.Tests
 
         private void TraLoiConfirm(bool dongY) => JSInterop.Setup<bool>("confirm", _ => true).SetResult(dongY);
 
+        private void NhanAlert() => JSInterop.SetupVoid("alert", _ => true).SetVoidResult();
+
+        private string AlertCuoi() => JSInterop.Invocations["alert"].Last().Arguments[0]!.ToString()!;
+
         private async Task<string> TrangThaiTrenApi(string hoaDonId) =>
             (await Services.GetRequiredService<IApiService>().GetbyId<HoaDon, string>(hoaDonId, "HoaDon"))!.TrangThai;
 
         private async Task<int> TonKho(Guid chiTietMonAnId) =>
             (await Services.GetRequiredService<IChiTietMonAnService>().GetAll()).Single(m => m.Id == chiTietMonAnId).Soluong;
+
+        private async Task DatTonKho(Guid chiTietMonAnId, int soluong)
+        {
+            var monAn = (await Services.GetRequiredService<IChiTietMonAnService>().GetAll()).Single(m => m.Id == chiTietMonAnId);
+            monAn.Soluong = soluong;
+            await Services.GetRequiredService<IApiService>().PutAsync("ChiTietMonAn", monAn);
+        }
 
         private Task<List<LichSuTrangThai>> LichSu(string hoaDonId) =>
             Services.GetRequiredService<IHoaDonService>().GetLichSu(hoaDonId);
@@ -110,6 +124,7 @@ namespace Admin.Tests
 
             cut.FindAll(".tabs button").Single(b => b.TextContent == "TẤT CẢ").Click();
             cut.WaitForAssertion(() => Assert.Equal(8, MaDon(cut).Length));
+
         }
 
         [Fact]
@@ -135,10 +150,26 @@ namespace Admin.Tests
         public async Task XacNhan_TruTonKho_HoacBaoThieuHang()
         {
             TraLoiConfirm(true);
-            var alert = JSInterop.SetupVoid("alert", _ => true);
-            alert.SetVoidResult();
+            NhanAlert();
             var cut = RenderTrang();
 
+            // The order's status is refused: its stock comes back, no history.
+            _tuChoi.TuChoi = "PUT /api/HoaDon";
+            await Bam(cut, "HD001", "Xác nhận");
+            Assert.Equal("Cập nhật trạng thái đơn hàng thất bại!", AlertCuoi());
+            Assert.Equal("Chờ xác nhận", await TrangThaiTrenApi("HD001"));
+            Assert.Equal(20, await TonKho(PhoBo));
+            Assert.Equal(3, await TonKho(TraSua));
+            Assert.Empty(await LichSu("HD001"));
+
+            // The second dish is short: the first one's stock comes back.
+            _tuChoi.TuChoi = null;
+            await DatTonKho(TraSua, 0);
+            await Bam(cut, "HD001", "Xác nhận");
+            Assert.Contains("Trà sữa không đủ số lượng", AlertCuoi());
+            Assert.Equal(20, await TonKho(PhoBo));
+
+            await DatTonKho(TraSua, 3);
             await Bam(cut, "HD001", "Xác nhận");
             cut.WaitForAssertion(() => Assert.Equal("Chờ giao", Hang(cut, "HD001").Children[7].TextContent));
             Assert.Equal("Chờ giao", await TrangThaiTrenApi("HD001"));
@@ -147,7 +178,7 @@ namespace Admin.Tests
             Assert.Equal(new[] { "Chờ giao", "Chờ giao" }, (await LichSu("HD001")).Select(ls => ls.TrangThai));
 
             await Bam(cut, "HD002", "Xác nhận");
-            cut.WaitForAssertion(() => Assert.Contains("Trà sữa không đủ số lượng", alert.VerifyInvoke("alert").Arguments[0]!.ToString()));
+            Assert.Equal("Sản phẩm Trà sữa không đủ số lượng. Còn 2, cần 5", AlertCuoi());
             Assert.Equal("Chờ xác nhận", await TrangThaiTrenApi("HD002"));
             Assert.Equal(2, await TonKho(TraSua));
             Assert.Empty(await LichSu("HD002"));
@@ -167,6 +198,12 @@ namespace Admin.Tests
             await Bam(cut, "HD003", "Xem");
             cut.WaitForAssertion(() => Assert.Equal(new[] { "Vận chuyển", "Chờ giao" },
                 cut.FindAll(".history-status").Select(e => e.TextContent)));
+
+            NhanAlert();
+            _tuChoi.TuChoi = "POST /api/LichSuTrangThai";
+            await Bam(cut, "HD004", "Đã giao");
+            Assert.Equal("Lưu lịch sử trạng thái thất bại!", AlertCuoi());
+            Assert.Equal("Đã giao", await TrangThaiTrenApi("HD004"));
         }
 
         [Fact]
@@ -180,9 +217,19 @@ namespace Admin.Tests
             Assert.Single(await LichSu("HD003"));
 
             TraLoiConfirm(true);
+            NhanAlert();
+            _tuChoi.TuChoi = "PUT /api/HoaDon";
+            await Bam(cut, "HD003", "Huỷ đơn");
+            Assert.Equal("Huỷ đơn hàng thất bại!", AlertCuoi());
+            Assert.Single(await LichSu("HD003"));
+            Assert.Equal(15, await TonKho(BunCha));
+
+            // Confirming took its stock: cancelling gives it back.
+            _tuChoi.TuChoi = null;
             await Bam(cut, "HD003", "Huỷ đơn");
             cut.WaitForAssertion(() => Assert.Equal("Đã huỷ", Hang(cut, "HD003").Children[7].TextContent));
             Assert.Equal("Đã huỷ", await TrangThaiTrenApi("HD003"));
+            Assert.Equal(17, await TonKho(BunCha));
             Assert.Contains("Đã huỷ", (await LichSu("HD003")).Select(ls => ls.TrangThai));
         }
     }

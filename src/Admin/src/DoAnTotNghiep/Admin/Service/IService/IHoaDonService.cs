@@ -4,7 +4,7 @@ namespace Admin.Service.IService
 {
     public interface IHoaDonService
     {
-        Task LichSuTrangThai(Guid hoaDonChiTietId, string trangThai, string lyDo);
+        Task<bool> LichSuTrangThai(Guid hoaDonChiTietId, string trangThai, string lyDo);
         Task<List<LichSuTrangThai>> GetLichSu(string hoaDonId);
     }
 }

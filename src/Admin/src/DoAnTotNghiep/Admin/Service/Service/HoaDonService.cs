@@ -14,9 +14,9 @@ namespace Admin.Service.Service
             _hoaDonChiTietService = hoaDonChiTietService;
         }
 
-        public async Task LichSuTrangThai(Guid hoaDonChiTietId, string trangThai, string lyDo)
+        public async Task<bool> LichSuTrangThai(Guid hoaDonChiTietId, string trangThai, string lyDo)
         {
-            await _apiService.PostAsync("LichSuTrangThai", new LichSuTrangThai
+            return await _apiService.PostAsync("LichSuTrangThai", new LichSuTrangThai
             {
                 Id = Guid.NewGuid(),
                 HoaDonChiTietId = hoaDonChiTietId,

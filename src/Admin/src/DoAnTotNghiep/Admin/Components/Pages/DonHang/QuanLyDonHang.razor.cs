@@ -480,12 +480,21 @@ namespace Admin.Components.Pages.DonHang
                 var hoaDon = await ApiService.GetbyId<HoaDon, string>(hoaDonId, "HoaDon");
                 if (hoaDon != null)
                 {
+                    // Đơn "Chờ giao" đã bị trừ tồn kho khi xác nhận
+                    bool daTruKho = hoaDon.TrangThai == "Chờ giao";
                     hoaDon.TrangThai = "Đã huỷ";
-                    await ApiService.PutAsync<HoaDon>("HoaDon", hoaDon);
+                    if (!await ApiService.PutAsync<HoaDon>("HoaDon", hoaDon))
+                    {
+                        await JS.InvokeVoidAsync("alert", "Huỷ đơn hàng thất bại!");
+                        return;
+                    }
                     selectedChiTiet = await ChiTietHoaDonService.GetChiTiet(hoaDonId);
+                    if (daTruKho)
+                        await HoanTonKho(selectedChiTiet);
                     foreach (var item in selectedChiTiet)
                     {
-                        await HoaDonService.LichSuTrangThai(item.Id, "Đã huỷ", "Bán Hàng Online");
+                        if (!await HoaDonService.LichSuTrangThai(item.Id, "Đã huỷ", "Bán Hàng Online"))
+                            await JS.InvokeVoidAsync("alert", "Lưu lịch sử trạng thái thất bại!");
                     }
                     await TaiLai();
                 }
@@ -502,6 +511,7 @@ namespace Admin.Components.Pages.DonHang
             selectedChiTiet = await ChiTietHoaDonService.GetChiTiet(hoaDonId);
 
             // --- Trừ tồn kho khi xác nhận ---
+            var daTru = new List<HoaDonChiTietDTO>();
             if (hoaDon.TrangThai == "Chờ xác nhận")
             {
                 foreach (var item in selectedChiTiet)
@@ -514,7 +524,8 @@ namespace Admin.Components.Pages.DonHang
                         if (monAnChiTiet.Soluong < item.Soluong)
                         {
                             await JS.InvokeVoidAsync("alert", $"Sản phẩm {monAnChiTiet.Ten} không đủ số lượng. Còn {monAnChiTiet.Soluong}, cần {item.Soluong}");
-                            return; // Dừng toàn bộ cập nhật nếu 1 sản phẩm hết hàng
+                            await HoanTonKho(daTru);
+                            return; // Dừng toàn bộ cập nhật nếu 1 sản phẩm hết hàng, trả lại phần đã trừ
                         }
 
                         // Cập nhật số lượng tồn
@@ -525,8 +536,10 @@ namespace Admin.Components.Pages.DonHang
                         if (!success)
                         {
                             await JS.InvokeVoidAsync("alert", $"Cập nhật tồn kho cho {monAnChiTiet.Ten} thất bại!");
-                            return; // Dừng nếu cập nhật thất bại
+                            await HoanTonKho(daTru);
+                            return; // Dừng nếu cập nhật thất bại, trả lại phần đã trừ
                         }
+                        daTru.Add(item);
                     }
                 }
             }
@@ -534,15 +547,36 @@ namespace Admin.Components.Pages.DonHang
 
             // Cập nhật trạng thái hóa đơn
             hoaDon.TrangThai = trangThaiMoi;
-            await ApiService.PutAsync<HoaDon>("HoaDon", hoaDon);
+            if (!await ApiService.PutAsync<HoaDon>("HoaDon", hoaDon))
+            {
+                await JS.InvokeVoidAsync("alert", "Cập nhật trạng thái đơn hàng thất bại!");
+                await HoanTonKho(daTru);
+                return;
+            }
 
             // Lưu lịch sử trạng thái
             foreach (var hd in selectedChiTiet)
             {
-                await HoaDonService.LichSuTrangThai(hd.Id, trangThaiMoi, "Bán Hàng Online");
+                if (!await HoaDonService.LichSuTrangThai(hd.Id, trangThaiMoi, "Bán Hàng Online"))
+                    await JS.InvokeVoidAsync("alert", "Lưu lịch sử trạng thái thất bại!");
             }
 
             await TaiLai();
+        }
+        // Trả lại tồn kho đã trừ cho các món của đơn hàng
+        private async Task HoanTonKho(List<HoaDonChiTietDTO> chiTiet)
+        {
+            foreach (var item in chiTiet)
+            {
+                var monAnChiTiet = (await GetChiTietMonAnService.GetAll())
+                                   .FirstOrDefault(x => x.Id == item.ChiTietMonAnId);
+                if (monAnChiTiet != null)
+                {
+                    monAnChiTiet.Soluong += item.Soluong;
+                    if (!await ApiService.PutAsync<ChiTietMonAnDTO>("ChiTietMonAn", monAnChiTiet))
+                        await JS.InvokeVoidAsync("alert", $"Cập nhật tồn kho cho {monAnChiTiet.Ten} thất bại!");
+                }
+            }
         }
         private async Task XemChiTiet(string hoaDonId)
         {
