@@ -3,6 +3,7 @@ using Admin.Service.IService;
 using Admin.Service.Service;
 using AngleSharp.Dom;
 using API.Models;
+using API.Models.DTO;
 using Bunit;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.AspNetCore.Mvc.Testing;
@@ -114,7 +115,7 @@ namespace Admin.Tests
         }
 
         [Fact]
-        public void TabTrangThai_LocDonVaTatCaHienLai()
+        public async Task TabTrangThai_LocDonVaTatCaHienLai()
         {
             var cut = RenderTrang();
 
@@ -125,6 +126,9 @@ namespace Admin.Tests
             cut.FindAll(".tabs button").Single(b => b.TextContent == "TẤT CẢ").Click();
             cut.WaitForAssertion(() => Assert.Equal(8, MaDon(cut).Length));
 
+            _tuChoi.TuChoi = "GET /api/HoaDon";
+            await cut.FindAll(".tabs button").Single(b => b.TextContent == "Chờ giao").ClickAsync(new MouseEventArgs());
+            Assert.Contains("Chưa có dữ liệu", cut.Find("tbody").TextContent);
         }
 
         [Fact]
@@ -141,9 +145,12 @@ namespace Admin.Tests
             cut.Find(".btn-close1").Click();
             Assert.Empty(cut.FindAll(".modal-overlay"));
 
+            // A second line of the same dish keeps its own quantity.
+            await Services.GetRequiredService<IApiService>().PostAsync("HoaDonChiTiet",
+                new HoaDonChiTietDTO { Id = Guid.NewGuid(), HoaDonId = "HD001", ChiTietMonAnId = PhoBo, Soluong = 3 });
             await Bam(cut, "HD001", "Xem");
             cut.WaitForAssertion(() => Assert.Contains("Chưa có lịch sử trạng thái", cut.Find(".modal1").TextContent));
-            Assert.Equal(2, cut.FindAll(".item-row").Count);
+            Assert.Equal(new[] { "x 2", "x 1", "x 3" }, cut.FindAll(".item-quantity").Select(e => e.TextContent));
         }
 
         [Fact]

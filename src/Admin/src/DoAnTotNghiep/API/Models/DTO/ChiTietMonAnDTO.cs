@@ -1,6 +1,6 @@
 namespace API.Models.DTO
 {
-    public class ChiTietMonAnDTO
+    public record ChiTietMonAnDTO
     {
         public Guid Id { get; set; }
         public Guid MonAnId { get; set; }

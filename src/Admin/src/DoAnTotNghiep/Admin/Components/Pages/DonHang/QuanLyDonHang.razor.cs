@@ -453,7 +453,7 @@ namespace Admin.Components.Pages.DonHang
             // Lọc theo trạng thái
             if (!string.IsNullOrEmpty(TrangThai) && TrangThai != "TẤT CẢ")
             {
-                DanhSachHoaDon = DanhSachHoaDon.Where(hd => hd.TrangThai == TrangThai).ToList();
+                DanhSachHoaDon = DanhSachHoaDon?.Where(hd => hd.TrangThai == TrangThai).ToList();
             }
         }
 
@@ -597,7 +597,7 @@ namespace Admin.Components.Pages.DonHang
                 var monAn = allChiTietDTO.FirstOrDefault(ct => ct.Id == hoaDonCt.ChiTietMonAnId);
                 if (monAn != null)
                 {
-                    monAn.SoLuongDat = hoaDonCt.Soluong;
+                    monAn = monAn with { SoLuongDat = hoaDonCt.Soluong };
                     MonAnTheoLichSu[hoaDonCt.Id] = new List<ChiTietMonAnDTO> { monAn };
                 }
             }
