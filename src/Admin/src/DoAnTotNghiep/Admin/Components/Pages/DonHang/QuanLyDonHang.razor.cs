@@ -566,10 +566,10 @@ namespace Admin.Components.Pages.DonHang
         // Trả lại tồn kho đã trừ cho các món của đơn hàng
         private async Task HoanTonKho(List<HoaDonChiTietDTO> chiTiet)
         {
+            var allChiTietMonAn = await GetChiTietMonAnService.GetAll();
             foreach (var item in chiTiet)
             {
-                var monAnChiTiet = (await GetChiTietMonAnService.GetAll())
-                                   .FirstOrDefault(x => x.Id == item.ChiTietMonAnId);
+                var monAnChiTiet = allChiTietMonAn.FirstOrDefault(x => x.Id == item.ChiTietMonAnId);
                 if (monAnChiTiet != null)
                 {
                     monAnChiTiet.Soluong += item.Soluong;
