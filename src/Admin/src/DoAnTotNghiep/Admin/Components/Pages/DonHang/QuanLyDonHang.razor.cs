@@ -20,7 +20,7 @@ namespace Admin.Components.Pages.DonHang
         [Inject] private IJSRuntime JS { get; set; } = default!;
         [Inject] private IApiService ApiService { get; set; } = default!;
         [Inject] private IHoaDonService HoaDonService { get; set; } = default!;
-        [Inject] private IChiTietMonAnService GetChiTietMonAnService { get; set; } = default!;
+        [Inject] private IChiTietMonAnService ChiTietMonAnService { get; set; } = default!;
         [Inject] private IHoaDonChiTietService ChiTietHoaDonService { get; set; } = default!;
         private Dictionary<string, List<HoaDonChiTietDTO>> ChiTietTheoHoaDon = new();
         private List<ChiTietMonAnDTO> ChiTietMonAnDTOs = new();
@@ -516,7 +516,7 @@ namespace Admin.Components.Pages.DonHang
             {
                 foreach (var item in selectedChiTiet)
                 {
-                    var monAnChiTiet = (await GetChiTietMonAnService.GetAll())
+                    var monAnChiTiet = (await ChiTietMonAnService.GetAll())
                                        .FirstOrDefault(x => x.Id == item.ChiTietMonAnId);
                     if (monAnChiTiet != null)
                     {
@@ -566,7 +566,7 @@ namespace Admin.Components.Pages.DonHang
         // Trả lại tồn kho đã trừ cho các món của đơn hàng
         private async Task HoanTonKho(List<HoaDonChiTietDTO> chiTiet)
         {
-            var allChiTietMonAn = await GetChiTietMonAnService.GetAll();
+            var allChiTietMonAn = await ChiTietMonAnService.GetAll();
             foreach (var item in chiTiet)
             {
                 var monAnChiTiet = allChiTietMonAn.FirstOrDefault(x => x.Id == item.ChiTietMonAnId);
@@ -588,7 +588,7 @@ namespace Admin.Components.Pages.DonHang
 
 
             selectedChiTiet = await ChiTietHoaDonService.GetChiTiet(hoaDonId);
-            var allChiTietDTO = await GetChiTietMonAnService.GetAll();
+            var allChiTietDTO = await ChiTietMonAnService.GetAll();
 
             // Ghép chi tiết với DTO
             MonAnTheoLichSu.Clear();
