@@ -34,7 +34,7 @@ namespace Admin.Components.Pages.DonHang
 
         private HoaDon selectedHoaDon;
         private List<HoaDonChiTietDTO> selectedChiTiet;
-        private Dictionary<Guid, List<ChiTietMonAnDTO>> MonAnTheoLichSu = new();
+        private Dictionary<Guid, List<ChiTietMonAnDTO>> MonAnTheoChiTiet = new();
 
         private string TuKhoa;
         private string TrangThai;
@@ -326,7 +326,7 @@ namespace Admin.Components.Pages.DonHang
 
                 builder.OpenElement(128, "div");
                 builder.AddAttribute(129, "class", "items-list");
-                foreach (var monAn in MonAnTheoLichSu.Values.SelectMany(x => x))
+                foreach (var monAn in MonAnTheoChiTiet.Values.SelectMany(x => x))
                 {
                     var duongDanAnh = monAn.DanhSachAnh?.FirstOrDefault()?.DuongDan;
 
@@ -591,14 +591,14 @@ namespace Admin.Components.Pages.DonHang
             var allChiTietDTO = await ChiTietMonAnService.GetAll();
 
             // Ghép chi tiết với DTO
-            MonAnTheoLichSu.Clear();
+            MonAnTheoChiTiet.Clear();
             foreach (var hoaDonCt in selectedChiTiet)
             {
                 var monAn = allChiTietDTO.FirstOrDefault(ct => ct.Id == hoaDonCt.ChiTietMonAnId);
                 if (monAn != null)
                 {
                     monAn = monAn with { SoLuongDat = hoaDonCt.Soluong };
-                    MonAnTheoLichSu[hoaDonCt.Id] = new List<ChiTietMonAnDTO> { monAn };
+                    MonAnTheoChiTiet[hoaDonCt.Id] = new List<ChiTietMonAnDTO> { monAn };
                 }
             }
 
