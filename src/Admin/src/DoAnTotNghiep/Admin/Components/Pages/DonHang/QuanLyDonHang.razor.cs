@@ -39,7 +39,7 @@ namespace Admin.Components.Pages.DonHang
         private string TuKhoa;
         private string TrangThai;
 
-        private bool showHistory = false;
+        private bool showChiTiet = false;
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
@@ -225,7 +225,7 @@ namespace Admin.Components.Pages.DonHang
             builder.CloseElement();
             builder.CloseElement();
 
-            if (!showHistory)
+            if (!showChiTiet)
                 return;
 
             // Hộp thoại chi tiết đơn hàng
@@ -417,7 +417,7 @@ namespace Admin.Components.Pages.DonHang
 
             builder.OpenElement(176, "button");
             builder.AddAttribute(177, "class", "btn-close1");
-            builder.AddAttribute(178, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => showHistory = false));
+            builder.AddAttribute(178, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => showChiTiet = false));
             builder.AddContent(179, "Đóng");
             builder.CloseElement();
 
@@ -602,7 +602,7 @@ namespace Admin.Components.Pages.DonHang
                 }
             }
 
-            showHistory = true;
+            showChiTiet = true;
         }
     }
 }
