@@ -185,10 +185,9 @@ namespace Admin.Components.Pages.DonHang
 
                         if (trangThaiMoi != null)
                         {
-                            string moi = trangThaiMoi;
                             builder.AddMarkupContent(57, " ");
                             builder.OpenElement(58, "button");
-                            builder.AddAttribute(59, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => CapNhatTrangThai(hoaDon.Id, moi)));
+                            builder.AddAttribute(59, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => CapNhatTrangThai(hoaDon.Id, trangThaiMoi)));
                             builder.AddAttribute(60, "class", "btn-action");
                             builder.AddContent(61, nhanNut);
                             builder.CloseElement();
