@@ -554,9 +554,9 @@ namespace Admin.Components.Pages.DonHang
             }
 
             // Lưu lịch sử trạng thái
-            foreach (var hd in selectedChiTiet)
+            foreach (var item in selectedChiTiet)
             {
-                if (!await HoaDonService.LichSuTrangThai(hd.Id, trangThaiMoi, "Bán Hàng Online"))
+                if (!await HoaDonService.LichSuTrangThai(item.Id, trangThaiMoi, "Bán Hàng Online"))
                     await JS.InvokeVoidAsync("alert", "Lưu lịch sử trạng thái thất bại!");
             }
 
